@@ -1,7 +1,6 @@
 #pragma warning disable CS0472
 namespace telmeren.Updater
 {
-    using telmeren.Security;
     using telmeren.Tools.Diagnostic;
     using Newtonsoft.Json;
     using NLog;
@@ -238,7 +237,7 @@ namespace telmeren.Updater
                 // throws out of ParseXml, while the other values fall back to defaults.
                 ret.Version = int.Parse(x.Attribute(nameof(UpdaterInfo.Version)).Value);
                 if (x.Element(nameof(UpdaterInfo.CheckDisabled)) != null)
-                    ret.CheckDisabled = !bool.Parse(x.Element(nameof(UpdaterInfo.CheckDisabled)).Value);
+                    ret.CheckDisabled = bool.Parse(x.Element(nameof(UpdaterInfo.CheckDisabled)).Value);
                 value = x.Element(nameof(UpdaterInfo.Package));
                 if (value != null)
                 {

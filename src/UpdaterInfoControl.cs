@@ -1,9 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using telmeren.Security;
-using Syroot.KnownFolders;
-using telmeren.Security.WinForms;
 
 namespace telmeren.Updater
 {
@@ -13,7 +10,9 @@ namespace telmeren.Updater
 	/// </summary>
 	public class UpdaterInfoControl : UserControl
 	{
-		private AutoUpdater Updater;
+		/// <summary>The updater whose settings the panel shows and edits.</summary>
+		public AutoUpdater Updater { get; set; }
+		public UpdaterInfo UpdaterInfo { get; set; }
 		/// <summary>
 		/// Set while UpdateValues pushes settings into the controls, so the change handlers skip
 		/// writing those same values back.
