@@ -41,15 +41,15 @@ public class AutoUpdaterTests
     [Fact]
     public async Task CheckReportsANewerRelease()
     {
-        var info = new UpdaterInfo { Package = "myapp", UpdateInterval = UpdateIntervals.AtStartUp };
+        var updater = Updater();
 
-        var events = await Check(Updater(info));
+        var events = await Check(updater);
 
         Assert.Equal(2, events.Count);
         Assert.StartsWith("new MyApp 1.1.0", events[0]);
         Assert.Contains("Faster start.", events[0]);
         Assert.StartsWith("finished MyApp 1.1.0", events[1]);
-        Assert.True(info.LastCheckSucces > DateTime.Now.AddMinutes(-1));
+        Assert.True(updater.LastCheckSucces > DateTime.Now.AddMinutes(-1));
     }
 
     [Fact]
