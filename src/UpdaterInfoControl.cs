@@ -33,8 +33,7 @@ namespace telmeren.Updater
 
 				// Subscribe to future updates
 				Updater.NewUpdateDetected += UpdateValues;
-				// Check results arrive through this event; the subscription is never removed, so
-				// the updater keeps a reference to every panel created.
+				// Check results arrive through this event; Dispose removes both subscriptions.
 				Updater.UpdateCheckFinished += CheckSuccesLabelUpdate;
 
 				// Do initial rendering
@@ -150,11 +149,12 @@ namespace telmeren.Updater
 
 		public static void ShowPopup(Form parent)
 		{
-			Form popup = new();
+			using Form popup = new();
 			popup.AutoSize = true;
 			popup.AutoSizeMode = AutoSizeMode.GrowOnly;
 
-			// Each popup builds a new panel, which subscribes to the updater again.
+			// Each popup builds a new panel, which subscribes to the updater again until the
+			// popup is disposed on return.
 			UpdaterInfoControl control = new();
 			control.Location = new Point(0, 0);
 			popup.Controls.Add(control);
@@ -204,6 +204,11 @@ namespace telmeren.Updater
 			if (disposing && components != null)
 			{
 				components.Dispose();
+			}
+			if (disposing && System.ComponentModel.LicenseManager.UsageMode != System.ComponentModel.LicenseUsageMode.Designtime)
+			{
+				AutoUpdater.Settings.NewUpdateDetected -= UpdateValues;
+				AutoUpdater.Settings.UpdateCheckFinished -= CheckSuccesLabelUpdate;
 			}
 			base.Dispose(disposing);
 		}

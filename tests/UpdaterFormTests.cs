@@ -53,17 +53,19 @@ public class UpdaterFormTests
     }
 
     [Fact]
-    public void ShowPopupShowsThePanelInADialog()
+    public void ShowPopupShowsThePanelInADialogAndReleasesItWhenClosed()
     {
         using var parent = new Form();
         parent.Show();
         Control shown = null;
+        Label message = null;
         EventHandler closeDialog = (s, e) =>
         {
             var dialog = Application.OpenForms[Application.OpenForms.Count - 1];
             if (dialog.Modal)
             {
                 shown = dialog.Controls[0];
+                message = Find<Label>(shown, "labelCheckMessage");
                 dialog.Close();
             }
         };
@@ -73,5 +75,11 @@ public class UpdaterFormTests
 
         Application.Idle -= closeDialog;
         Assert.IsType<UpdaterInfoControl>(shown);
+
+        // A check after the dialog closed no longer reaches its panel.
+        AutoUpdater.Settings.ForceUpdate = true;
+        var check = AutoUpdater.Settings.StartAt();
+        PumpUntil(() => check.IsCompleted);
+        Assert.Equal("", message.Text);
     }
 }
