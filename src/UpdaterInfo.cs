@@ -1,4 +1,3 @@
-#pragma warning disable CS0472
 namespace telmeren.Updater
 {
     using telmeren.Tools.Diagnostic;
@@ -351,4 +350,3 @@ namespace telmeren.Updater
         }
     }
 }
-#pragma warning restore CS0472
