@@ -26,7 +26,7 @@ namespace telmeren.Updater
 			if (System.ComponentModel.LicenseManager.UsageMode != System.ComponentModel.LicenseUsageMode.Designtime)
 			{
 				// Add combobox items
-				ComboIntervals.Items.AddRange((object[])Enum.GetNames(typeof(UpdateIntervals)));
+				ComboIntervals.Items.AddRange(Enum.GetNames(typeof(UpdateIntervals)));
 
 				// Get settings from singleton
 				Updater = AutoUpdater.Settings;
